@@ -28,6 +28,7 @@ class ImagePrinter
         FrameDimension ff = new FrameDimension(fprint);
         objpicture.SelectActiveFrame(ff, gl_nCurrentPage);
         System.Drawing.RectangleF L = e.Graphics.VisibleClipBounds;
+        if (L.IsEmpty) L = e.PageBounds;
         double scalingfactor = Math.Min(L.Height / objpicture.Height, L.Width / objpicture.Width);
         System.Drawing.Image thumbnail3 = objpicture.GetThumbnailImage((int)(((double)objpicture.Height) * scalingfactor), (int)(((double)objpicture.Width) * scalingfactor), thumbnail_callback, IntPtr.Zero);
         e.Graphics.DrawImage(objpicture, new Rectangle(0, 0, thumbnail3.Height, thumbnail3.Width));
