@@ -106,7 +106,7 @@ namespace Image2Pdf995
 			szRoot.ToLower();
 			if (szRoot != szDataFolder)
 			{
-				Directory.CreateDirectory(szDataFolder + @"pdf995");
+				Directory.CreateDirectory(szDataFolder + @"\pdf995");
 			} 
 			return szDataFolder+@"\";
 		}
