@@ -99,7 +99,8 @@ class ImagePrinter
         MyDocument.Print();
 
         MyDocument.Dispose();
-        while (File.Exists(flagfile) == true)
+        DateTime deadline = DateTime.UtcNow.AddMinutes(2);
+        while (File.Exists(flagfile) == true && DateTime.UtcNow < deadline)
         {
             System.Threading.Thread.Sleep(100);
         }
