@@ -24,14 +24,14 @@ class ImagePrinter
     {
         Image objpicture;
         objpicture = Image.FromFile(_imagefilename);
-        Guid fprint = objpicture.FrameDimensionsList[0];
-        FrameDimension ff = new FrameDimension(fprint);
-        objpicture.SelectActiveFrame(ff, gl_nCurrentPage);
-        System.Drawing.RectangleF L = e.Graphics.VisibleClipBounds;
-        if (L.IsEmpty) L = e.PageBounds;
-        double scalingfactor = Math.Min(L.Height / objpicture.Height, L.Width / objpicture.Width);
-        System.Drawing.Image thumbnail3 = objpicture.GetThumbnailImage((int)(((double)objpicture.Height) * scalingfactor), (int)(((double)objpicture.Width) * scalingfactor), thumbnail_callback, IntPtr.Zero);
-        e.Graphics.DrawImage(objpicture, new Rectangle(0, 0, thumbnail3.Height, thumbnail3.Width));
+        Guid dimensionGuid = objpicture.FrameDimensionsList[0];
+        FrameDimension dimension = new FrameDimension(dimensionGuid);
+        objpicture.SelectActiveFrame(dimension, gl_nCurrentPage);
+        System.Drawing.RectangleF bounds = e.Graphics.VisibleClipBounds;
+        if (bounds.IsEmpty) bounds = e.PageBounds;
+        double scalingfactor = Math.Min(bounds.Height / objpicture.Height, bounds.Width / objpicture.Width);
+        System.Drawing.Image thumbnail = objpicture.GetThumbnailImage((int)(((double)objpicture.Height) * scalingfactor), (int)(((double)objpicture.Width) * scalingfactor), thumbnail_callback, IntPtr.Zero);
+        e.Graphics.DrawImage(objpicture, new Rectangle(0, 0, thumbnail.Height, thumbnail.Width));
         gl_nCurrentPage = gl_nCurrentPage + 1;
 
         if (gl_nTotalPageCount > gl_nCurrentPage)

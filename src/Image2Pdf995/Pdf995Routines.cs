@@ -31,11 +31,11 @@ namespace Image2Pdf995
 		{
 			string szRoot = "";
 			Pdf995Routines r = new Pdf995Routines();
-			string PDFFile;
+			string iniFile;
 			r.GetPdf995Path(out szRoot);
-			PDFFile = szRoot + @"pdf995\res\pdf995.ini";
+			iniFile = szRoot + @"pdf995\res\pdf995.ini";
 			StringBuilder temp2 = new StringBuilder(2056);
-			GetPrivateProfileString("Parameters", "User Mode", "0", temp2, 2056, PDFFile);
+			GetPrivateProfileString("Parameters", "User Mode", "0", temp2, 2056, iniFile);
 			String tempstring = temp2.ToString();
 			if (tempstring == "0")	
 			{
@@ -60,14 +60,14 @@ namespace Image2Pdf995
 		{
 			szRoot = "c:";
 			Microsoft.Win32.RegistryKey LocalmachineKey;
-			Microsoft.Win32.RegistryKey RunKey;
+			Microsoft.Win32.RegistryKey Pdf995Key;
 
 			// Open the registry key for localmachine
 
 			LocalmachineKey = Registry.LocalMachine;
 			try
 			{
-				RunKey = LocalmachineKey.OpenSubKey( "Software\\Pdf995", false ) ;
+				Pdf995Key = LocalmachineKey.OpenSubKey( "Software\\Pdf995", false ) ;
 			}
 			catch
 			{
@@ -75,14 +75,14 @@ namespace Image2Pdf995
 				LocalmachineKey.Close();
 				return;
 			}
-			if (RunKey == null)
+			if (Pdf995Key == null)
 			{
 				Console.WriteLine("Unable to open the RUN subkey!" );
 				LocalmachineKey.Close();
 				return;
 			}
 			String KeyPath = "Path" ;
-			Object Value = RunKey.GetValue( KeyPath );
+			Object Value = Pdf995Key.GetValue( KeyPath );
 			szRoot = Value.ToString();
 			LocalmachineKey.Close();
 		}

@@ -40,9 +40,9 @@ namespace Image2Pdf995
             }
 
 
-            ImagePrinter bob = new ImagePrinter();
+            ImagePrinter printer = new ImagePrinter();
 
-            bob.PrintImage(args[0]);
+            printer.PrintImage(args[0]);
         }
     }
 }
