@@ -30,7 +30,7 @@ class ImagePrinter
         System.Drawing.RectangleF bounds = e.Graphics.VisibleClipBounds;
         if (bounds.IsEmpty) bounds = e.PageBounds;
         double scalingfactor = Math.Min(bounds.Height / objpicture.Height, bounds.Width / objpicture.Width);
-        System.Drawing.Image thumbnail = objpicture.GetThumbnailImage((int)(((double)objpicture.Height) * scalingfactor), (int)(((double)objpicture.Width) * scalingfactor), thumbnail_callback, IntPtr.Zero);
+        System.Drawing.Image thumbnail = objpicture.GetThumbnailImage((int)(objpicture.Height * scalingfactor), (int)(objpicture.Width * scalingfactor), thumbnail_callback, IntPtr.Zero);
         e.Graphics.DrawImage(objpicture, new Rectangle(0, 0, thumbnail.Height, thumbnail.Width));
         gl_nCurrentPage = gl_nCurrentPage + 1;
 
@@ -87,8 +87,7 @@ class ImagePrinter
         string flagfile = "";
         if (runUser == true)
         {
-            string szRoot2 = Pdfroutines.GetUserModeRoot();
-            flagfile = szRoot2 + @"pdf995\flag";
+            flagfile = Pdfroutines.GetUserModeRoot() + @"pdf995\flag";
         }
         else
         {

@@ -30,9 +30,8 @@ namespace Image2Pdf995
 	public bool RunUserModeConversion()
 		{
 			string szRoot = "";
-			Pdf995Routines r = new Pdf995Routines();
 			string iniFile;
-			r.GetPdf995Path(out szRoot);
+			GetPdf995Path(out szRoot);
 			iniFile = szRoot + @"pdf995\res\pdf995.ini";
 			StringBuilder temp2 = new StringBuilder(2056);
 			GetPrivateProfileString("Parameters", "User Mode", "0", temp2, 2056, iniFile);

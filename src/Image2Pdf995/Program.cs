@@ -22,8 +22,7 @@ namespace Image2Pdf995
                 string flagfile = "";
                 if (r.RunUserModeConversion())
                 {
-                    string szRoot2 = r.GetUserModeRoot();
-                    flagfile = szRoot2 + @"pdf995\flag";
+                    flagfile = r.GetUserModeRoot() + @"pdf995\flag";
                 }
                 else
                 {
